@@ -8,7 +8,7 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, DontUnloadUnusedAsset = 32, DontSave = 52 }
+    public enum HideFlags { DontUnloadUnusedAsset = 32, DontSave = 52 }
 
     public class Object
     {
