@@ -141,8 +141,8 @@ namespace Landfall.TABS
             holder.spawner = root;
             var rigs = new GameObject("Rigs");
             rigs.transform.SetParent(root.transform, false);
-            rigs.AddComponent<RigidbodyHolder>().AllRigs = new[] { Rig(rigs, "Hip", Vector3.zero, 1f), Rig(rigs, "Head", new Vector3(0f, 0.75f, 0f), 0.5f) };
-            data.mainRig = rigs.GetComponent<RigidbodyHolder>().AllRigs[0];
+            data.mainRig = Rig(rigs, "Hip", Vector3.zero, 1f);
+            rigs.AddComponent<RigidbodyHolder>().AllRigs = new[] { data.mainRig, Rig(rigs, "Head", new Vector3(0f, 0.75f, 0f), 0.5f) };
             data.unit = unit;
             data.team = unit.Team = team;
             unit.data = data;

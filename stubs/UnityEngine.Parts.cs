@@ -76,26 +76,24 @@ namespace UnityEngine
     {
         public static readonly Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
-        static List<Collider> Colliders() => new List<Collider>(Object.FindObjectsOfType<Collider>());
-
         public static Collider[] OverlapSphere(Vector3 position, float radius)
         {
-            return Colliders().FindAll(c =>
+            return Array.FindAll(Object.FindObjectsOfType<Collider>(), c =>
             {
                 Bounds b = c.bounds;
                 Vector3 d = position - b.center;
                 Vector3 outside = new Vector3(Math.Max(Math.Abs(d.x) - b.extents.x, 0f), Math.Max(Math.Abs(d.y) - b.extents.y, 0f), Math.Max(Math.Abs(d.z) - b.extents.z, 0f));
                 return outside.sqrMagnitude <= radius * radius;
-            }).ToArray();
+            });
         }
 
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents)
         {
-            return Colliders().FindAll(c =>
+            return Array.FindAll(Object.FindObjectsOfType<Collider>(), c =>
             {
                 Bounds b = c.bounds;
                 return Math.Abs(center.x - b.center.x) <= halfExtents.x + b.extents.x && Math.Abs(center.y - b.center.y) <= halfExtents.y + b.extents.y && Math.Abs(center.z - b.center.z) <= halfExtents.z + b.extents.z;
-            }).ToArray();
+            });
         }
 
         /// <summary>
