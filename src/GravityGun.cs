@@ -95,9 +95,16 @@ namespace TraversalWeapons
             gravpuntguy.grabdaguy(shootdata.unit, shootdata.targetMainRig.transform.root.GetComponentInChildren<Unit>(), this);
         }
 
+        // glow running now, stopped when a newer one starts so it can't switch the light off early
+        private Coroutine glowing;
+
         public void glowfor(float howlong)
         {
-            StartCoroutine(dothaglow(howlong));
+            if (glowing != null)
+            {
+                StopCoroutine(glowing);
+            }
+            glowing = StartCoroutine(dothaglow(howlong));
         }
 
         private IEnumerator dothaglow(float howlong)

@@ -9,12 +9,13 @@ using UnityEngine.Events;
 
 namespace UnityEngine
 {
+    /// <summary>A running coroutine, as StartCoroutine hands it out for StopCoroutine.</summary>
+    public sealed class Coroutine { internal MonoBehaviour owner; internal IEnumerator body; internal bool waitsFixed; internal int since; }
+
     public static class PlayerLoop
     {
-        sealed class Routine { public MonoBehaviour owner; public IEnumerator body; public bool waitsFixed; public int since; }
-
         internal static readonly List<GameObject> objects = new List<GameObject>();
-        static readonly List<Routine> routines = new List<Routine>();
+        static readonly List<Coroutine> routines = new List<Coroutine>();
         static readonly List<(Object obj, float at)> doomed = new List<(Object, float)>();
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
         static int frameCount;
@@ -71,19 +72,22 @@ namespace UnityEngine
             method?.Invoke(b, BindingFlags.DoNotWrapExceptions, null, null, null);
         }
 
-        internal static void StartRoutine(MonoBehaviour owner, IEnumerator body)
+        internal static Coroutine StartRoutine(MonoBehaviour owner, IEnumerator body)
         {
-            var r = new Routine { owner = owner, body = body };
+            var r = new Coroutine { owner = owner, body = body };
             routines.Add(r);
             Step(r);
+            return r;
         }
+
+        internal static void StopRoutine(Coroutine r) => routines.Remove(r);
 
         static void Resume(bool fixedStep)
         {
-            foreach (Routine r in routines.ToArray()) if (r.waitsFixed == fixedStep && r.since < frameCount && routines.Contains(r)) Step(r);
+            foreach (Coroutine r in routines.ToArray()) if (r.waitsFixed == fixedStep && r.since < frameCount && routines.Contains(r)) Step(r);
         }
 
-        static void Step(Routine r)
+        static void Step(Coroutine r)
         {
             if (r.owner == null || !r.owner.go.activeInHierarchy || !r.body.MoveNext()) { routines.Remove(r); return; }
             r.waitsFixed = r.body.Current is WaitForFixedUpdate;

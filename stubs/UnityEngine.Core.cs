@@ -69,7 +69,8 @@ namespace UnityEngine
     {
         internal bool awoken, started;
         /// <summary>Runs the routine to its first yield now; PlayerLoop resumes it.</summary>
-        public void StartCoroutine(IEnumerator routine) => PlayerLoop.StartRoutine(this, routine);
+        public Coroutine StartCoroutine(IEnumerator routine) => PlayerLoop.StartRoutine(this, routine);
+        public void StopCoroutine(Coroutine routine) => PlayerLoop.StopRoutine(routine);
     }
 
     public sealed class GameObject : Object
