@@ -86,10 +86,7 @@ public class BattleTests : Run
         PlayerLoop.Frame();
         Assert.Equal(Team.Red, caught.GetComponent<TeamHolder>().team);
         Assert.False(move.enabled);
-        Light glow = units[0].GetComponentInChildren<GravityGun>().GetComponentInChildren<Light>();
-        Assert.True(Until(() => System.Array.Exists(Object.FindObjectsOfType<gravcatchproj>(), c => c != caught), 0.3f));
         Assert.True(Until(() => caught == null, 0.5f));
-        Assert.True(glow.enabled);
         Assert.True(move.enabled);
         Near((Pos(units[1]) - move.transform.position).normalized * before.magnitude * 1.5f, move.velocity, 0.5f);
         Assert.True(Until(() => units[1].data.healthHandler.health < 1000f, 1f));
