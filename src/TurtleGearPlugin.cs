@@ -30,12 +30,12 @@ namespace TraversalWeapons
         {
             while (DM.ContentDatabase.Instance() == null) yield return null;
             // These values go into static fields, so every gravity-gun instance shares them.
-            gravpuntguy.launcaguy = Config.Bind<float>("Grav Gun", "unitlaunch", 60f, "how strong units get launched by grav gun").Value;
-            gravpuntguy.daproplaucnh = Config.Bind<float>("Grav Gun", "toyboxlaunch", 70f, "how strong Toybox props get launched by grav gun").Value;
+            gravpuntguy.unitlaunch = Config.Bind<float>("Grav Gun", "unitlaunch", 60f, "how strong units get launched by grav gun").Value;
+            gravpuntguy.toyboxlaunch = Config.Bind<float>("Grav Gun", "toyboxlaunch", 70f, "how strong Toybox props get launched by grav gun").Value;
             // Index 1 has to stay the Gravity Gun entry in wepdefzlist. Reordering that list would
             // move the range setting onto a different weapon.
             wepdefzlist[1].howfarcanshoot = Config.Bind<float>("Grav Gun", "gravgundist", 25f, "how close the gravity gun has to be to punt units and props (range)").Value;
-            gravpuntprop.daitemtoydis = Config.Bind<float>("Grav Gun", "toyboxgrabdist", 15f, "how close a Toybox prop has to be to the wielder to get grabbed").Value;
+            gravpuntprop.toyboxgrabdist = Config.Bind<float>("Grav Gun", "toyboxgrabdist", 15f, "how close a Toybox prop has to be to the wielder to get grabbed").Value;
             GravityGun.howmanyitcanbehold = Config.Bind<int>("Grav Gun", "howmanycanhold", 5, "how many projectiles, units, and Toybox props the gravity gun can hold at once").Value;
             gravcatchproj.catchon = Config.Bind<bool>("Grav Gun", "catchproj", true, "units holding the gravity gun will use it to throw incoming projectiles back where they came from").Value;
             gravcatchproj.catchrang = Config.Bind<float>("Grav Gun", "theprojcatchdist", 30f, "how close the projectile must be to get caught").Value;

@@ -14,8 +14,8 @@ namespace TraversalWeapons
         public Landfall.TABS.Unit thevictm;
         public GravityGun thegun;
 
-        public static float launcaguy = 60f;
-        public static float daproplaucnh = 70f;
+        public static float unitlaunch = 60f;
+        public static float toyboxlaunch = 70f;
 
         public static AudioClip thepickupsfx;
         public static AudioClip thethrowsfx;
@@ -280,7 +280,7 @@ namespace TraversalWeapons
                         {
                             if (arig != null && !arig.isKinematic)
                             {
-                                arig.velocity = puntdirr * launcaguy + Vector3.up * 2f;
+                                arig.velocity = puntdirr * unitlaunch + Vector3.up * 2f;
                             }
                         }
                     }

@@ -14,7 +14,7 @@ namespace TraversalWeapons
         public Rigidbody proprig;
         public GravityGun thegun;
 
-        public static float daitemtoydis = 15f;
+        public static float toyboxgrabdist = 15f;
 
         /// <summary>
         /// Both must be set before findaprop returns anything.
@@ -36,9 +36,9 @@ namespace TraversalWeapons
             Rigidbody therigbuild = null;
             float howclose = float.MaxValue;
 
-            // Searches within 15 units for the nearest non-kinematic rig that is not already held.
+            // Searches within toyboxgrabdist units for the nearest non-kinematic rig that is not already held.
             // Several colliders of one prop resolve to the same rig.
-            foreach (Collider collidre in Physics.OverlapSphere(wherepos, daitemtoydis))
+            foreach (Collider collidre in Physics.OverlapSphere(wherepos, toyboxgrabdist))
             {
                 Component theguy = collidre.GetComponentInParent(toybuildtyp);
                 if (theguy == null)
@@ -172,7 +172,7 @@ namespace TraversalWeapons
 
                     if (howlongflown < 0.6f)
                     {
-                        proprig.velocity = throwdirr * gravpuntguy.daproplaucnh;
+                        proprig.velocity = throwdirr * gravpuntguy.toyboxlaunch;
                     }
 
                     foreach (Collider collidr in propcolz)

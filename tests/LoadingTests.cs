@@ -94,11 +94,11 @@ public class LoadingTests : Run
         string file = Path.Combine(configDir, "lanretro.turtlegear.cfg"), text = File.ReadAllText(file);
         Assert.Contains("[Grav Gun]", text);
         Assert.Contains("## how close the projectile must be to get caught\n# Default value: 30\ntheprojcatchdist = 30", text);
-        Assert.Equal(60f, gravpuntguy.launcaguy);
+        Assert.Equal(60f, gravpuntguy.unitlaunch);
 
         File.WriteAllText(file, "[Grav Gun]\nunitlaunch = 61.5\ntoyboxlaunch = 72\ngravgundist = 12\ntoyboxgrabdist = 4\nhowmanycanhold = 2\ncatchproj = false\ntheprojcatchdist = 9\n");
         Load();
-        Assert.Equal((61.5f, 72f, 4f, 2, false, 9f), (gravpuntguy.launcaguy, gravpuntguy.daproplaucnh, gravpuntprop.daitemtoydis, GravityGun.howmanyitcanbehold, gravcatchproj.catchon, gravcatchproj.catchrang));
+        Assert.Equal((61.5f, 72f, 4f, 2, false, 9f), (gravpuntguy.unitlaunch, gravpuntguy.toyboxlaunch, gravpuntprop.toyboxgrabdist, GravityGun.howmanyitcanbehold, gravcatchproj.catchon, gravcatchproj.catchrang));
         Assert.Equal(12f, C<RangeWeapon>(Weapon("Gravity Gun")).maxRange);
         Assert.Contains("gravgundist = 12", File.ReadAllText(file));
     }
