@@ -77,8 +77,8 @@ namespace TraversalWeapons
                 string[] toks = line.Trim().Split(new char[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries); if (toks.Length < 2) continue;
                 if (toks[0] == "newmtl") { thismtl = new MaterialSettings(); gravmtldic[toks[1]] = thismtl; }
                 else if (thismtl != null && toks.Length >= 4 && toks[0] == "Kd") thismtl.dadiffcolo = new Color(readafloiatttttt(toks[1]), readafloiatttttt(toks[2]), readafloiatttttt(toks[3]));
-                else if (thismtl != null && toks.Length >= 4 && toks[0] == "Ke") thismtl.whenwemakesthingglow = new Color(readafloiatttttt(toks[1]), readafloiatttttt(toks[2]), readafloiatttttt(toks[3]));
-                else if (thismtl != null && toks[0] == "Pm") thismtl.howmetalwekamekeae = readafloiatttttt(toks[1]);
+                else if (thismtl != null && toks.Length >= 4 && toks[0] == "Ke") thismtl.glowcolor = new Color(readafloiatttttt(toks[1]), readafloiatttttt(toks[2]), readafloiatttttt(toks[3]));
+                else if (thismtl != null && toks[0] == "Pm") thismtl.howmetal = readafloiatttttt(toks[1]);
                 else if (thismtl != null && toks[0] == "Pr") thismtl.howrough = readafloiatttttt(toks[1]);
             }
         }
@@ -215,17 +215,17 @@ namespace TraversalWeapons
             mat.color = thismtl.dadiffcolo;
             // Emission is enabled only when its r+g+b sum exceeds .01 and the shader has the
             // property.
-            if (thismtl.whenwemakesthingglow.r + thismtl.whenwemakesthingglow.g + thismtl.whenwemakesthingglow.b > .01f && mat.HasProperty("_EmissionColor"))
+            if (thismtl.glowcolor.r + thismtl.glowcolor.g + thismtl.glowcolor.b > .01f && mat.HasProperty("_EmissionColor"))
             {
                 mat.EnableKeyword("_EMISSION");
-                mat.SetColor("_EmissionColor", thismtl.whenwemakesthingglow * 1.5f);
+                mat.SetColor("_EmissionColor", thismtl.glowcolor * 1.5f);
             }
             // Metal and smoothness are applied only when Pm is above 0. Smoothness is 1 minus
             // roughness, so Pr .3 gives .7. Both property names are set because different shaders
             // use different ones.
-            if (thismtl.howmetalwekamekeae > 0f)
+            if (thismtl.howmetal > 0f)
             {
-                if (mat.HasProperty("_Metallic")) mat.SetFloat("_Metallic", thismtl.howmetalwekamekeae);
+                if (mat.HasProperty("_Metallic")) mat.SetFloat("_Metallic", thismtl.howmetal);
                 if (mat.HasProperty("_Glossiness")) mat.SetFloat("_Glossiness", 1f - thismtl.howrough);
                 if (mat.HasProperty("_Smoothness")) mat.SetFloat("_Smoothness", 1f - thismtl.howrough);
             }
@@ -348,7 +348,7 @@ namespace TraversalWeapons
             {
                 // A negative value keeps the cloned count. A value of 0 makes the weapon spawn no
                 // objects.
-                if (deffy.howmanytimesweshootaninnocent >= 0) rangeWeaponnnnn.numberOfObjects = deffy.howmanytimesweshootaninnocent;
+                if (deffy.howmanyprojs >= 0) rangeWeaponnnnn.numberOfObjects = deffy.howmanyprojs;
                 if (rangeWeaponnnnn.ObjectToSpawn != null)
                 {
                     // The projectile is cloned so these edits never touch the prefab the source
@@ -505,12 +505,12 @@ namespace TraversalWeapons
         {
             new wepdefstuf{
                 thingnaem = "Unit Shooter", locidnum = 1, whatwepcloneme = "Neon Tesla Torrent",
-               waitbetwnshots = 1.5f, howfarcanshoot = 30f, howmanytimesweshootaninnocent = 0,
+               waitbetwnshots = 1.5f, howfarcanshoot = 30f, howmanyprojs = 0,
                extracompoo = typeof(deddudecannon)
             },
             new wepdefstuf{
                thingnaem = "Gravity Gun", locidnum = 2, whatwepcloneme = "Neon Plasma Pulses",
-              waitbetwnshots = 2f, howfarcanshoot = 25f, howmanytimesweshootaninnocent = 0,
+              waitbetwnshots = 2f, howfarcanshoot = 25f, howmanyprojs = 0,
               extracompoo = typeof(GravityGun), UsesGravity = true
             },
             new wepdefstuf{

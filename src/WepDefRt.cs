@@ -55,7 +55,7 @@ namespace TraversalWeapons
         /// </summary>
         public float howfastpewpew = 1f;
         // shot count, -1 means keep the copied weapon's count
-        public int howmanytimesweshootaninnocent = -1;
+        public int howmanyprojs = -1;
         public float howbigparticls = 1f;
     }
 
@@ -76,13 +76,13 @@ namespace TraversalWeapons
 
     public class MaterialSettings
     {
-        public float howmetalwekamekeae;
+        public float howmetal;
 
         // diffuse color, dark grey by default
         public Color dadiffcolo = new Color(0.12f, 0.12f, 0.12f);
 
         // emission color
-        public Color whenwemakesthingglow = Color.black;
+        public Color glowcolor = Color.black;
 
         // surface roughness
         public float howrough = 1f;

@@ -93,7 +93,7 @@ public class ModelAndSoundTests : Run
         Assert.Equal(new[] { "body", "glow", "extra" }, materials.Keys);
         Near(new Color(1f, .5f, 0f), materials["glow"].dadiffcolo);
         Near(new Color(.4f, .5f, .6f), materials["extra"].dadiffcolo);
-        Assert.Equal((0f, 1f), (materials["extra"].howmetalwekamekeae, materials["extra"].howrough));
+        Assert.Equal((0f, 1f), (materials["extra"].howmetal, materials["extra"].howrough));
     }
 
     static byte[] Wav(short format, short channels, short bits, byte[] data, int? dataSize = null, bool withFmt = true)
