@@ -19,14 +19,14 @@ namespace TraversalWeapons
     {
         void Awake()
         {
-            StartCoroutine(addwhenre());
+            StartCoroutine(addwhenready());
         }
         /// <summary>
         /// Waits until the content database exists, because every clone and registration below
         /// reads from it. Config values are read before any weapon is built, since the weapon
         /// definitions use them.
         /// </summary>
-        IEnumerator addwhenre()
+        IEnumerator addwhenready()
         {
             while (DM.ContentDatabase.Instance() == null) yield return null;
             // These values go into static fields, so every gravity-gun instance shares them.
@@ -48,7 +48,7 @@ namespace TraversalWeapons
             Object.DontDestroyOnLoad(thehidnpool); thehidnpool.hideFlags = HideFlags.DontSave;
             // Must run before addweppon, because swapingravmodel does nothing while gravmodelmesh
             // is still null.
-            wisefanawesomemodeladddddddd();
+            loadgravmodel();
             gravpuntguy.thepickupsfx = lodawavfile("gravgunpickup.wav");
             gravpuntguy.thethrowsfx = lodawavfile("gravgunthrow.wav");
             gravpuntguy.theloopsfx = lodawavfile("physgunloop.wav");
@@ -56,18 +56,18 @@ namespace TraversalWeapons
             // ToyBox.ToyBuilding, toybuildtyp ends up null and toybuildrigfeild is never set.
             foreach (var asm in System.AppDomain.CurrentDomain.GetAssemblies()) { gravpuntprop.toybuildtyp = asm.GetType("ToyBox.ToyBuilding"); if (gravpuntprop.toybuildtyp != null) { gravpuntprop.toybuildrigfeild = gravpuntprop.toybuildtyp.GetField("rig"); break; } }
             foreach (var wepdef in wepdefzlist) addweppon(wepdef);
-            foreach (var bulitdef in dastuffofbullet) addbulletz(bulitdef);
+            foreach (var bulitdef in bulitdefzlist) addbulletz(bulitdef);
         }
-        void wisefanawesomemodeladddddddd()
+        void loadgravmodel()
         {
-            string datext = redthisobjaeatext("gravgunphos.obj");
+            string datext = readtext("gravgunphos.obj");
             if (datext == null) return;
             // The .mtl file is read only when the .obj parsed into a mesh. If either file is
             // missing, the weapon keeps its original look.
-            gravmodelmesh = letsreardtheobjeaaaa(datext); if (gravmodelmesh == null) return;
-            string datexttt = redthisobjaeatext("gravgunphos.mtl"); if (datexttt != null) letsreardthemtllll(datexttt);
+            gravmodelmesh = readobj(datext); if (gravmodelmesh == null) return;
+            string datexttt = readtext("gravgunphos.mtl"); if (datexttt != null) readmtl(datexttt);
         }
-        void letsreardthemtllll(string indamtllae)
+        void readmtl(string indamtllae)
         {
             // Lines that come before the first newmtl are ignored. A repeated material name
             // replaces the earlier entry.
@@ -76,10 +76,10 @@ namespace TraversalWeapons
             {
                 string[] toks = line.Trim().Split(new char[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries); if (toks.Length < 2) continue;
                 if (toks[0] == "newmtl") { thismtl = new MaterialSettings(); gravmtldic[toks[1]] = thismtl; }
-                else if (thismtl != null && toks.Length >= 4 && toks[0] == "Kd") thismtl.dadiffcolo = new Color(readafloiatttttt(toks[1]), readafloiatttttt(toks[2]), readafloiatttttt(toks[3]));
-                else if (thismtl != null && toks.Length >= 4 && toks[0] == "Ke") thismtl.glowcolor = new Color(readafloiatttttt(toks[1]), readafloiatttttt(toks[2]), readafloiatttttt(toks[3]));
-                else if (thismtl != null && toks[0] == "Pm") thismtl.howmetal = readafloiatttttt(toks[1]);
-                else if (thismtl != null && toks[0] == "Pr") thismtl.howrough = readafloiatttttt(toks[1]);
+                else if (thismtl != null && toks.Length >= 4 && toks[0] == "Kd") thismtl.dadiffcolo = new Color(readfloat(toks[1]), readfloat(toks[2]), readfloat(toks[3]));
+                else if (thismtl != null && toks.Length >= 4 && toks[0] == "Ke") thismtl.glowcolor = new Color(readfloat(toks[1]), readfloat(toks[2]), readfloat(toks[3]));
+                else if (thismtl != null && toks[0] == "Pm") thismtl.howmetal = readfloat(toks[1]);
+                else if (thismtl != null && toks[0] == "Pr") thismtl.howrough = readfloat(toks[1]);
             }
         }
         /// <summary>
@@ -87,7 +87,7 @@ namespace TraversalWeapons
         /// first match wins. After that it falls back to a file beside the plugin DLL, and returns
         /// null when neither exists.
         /// </summary>
-        byte[] redthisbytez(string filenaem)
+        byte[] readbytes(string filenaem)
         {
             foreach (string resourceName in Assembly.GetExecutingAssembly().GetManifestResourceNames())
             {
@@ -98,9 +98,9 @@ namespace TraversalWeapons
             if (File.Exists(datpath)) return File.ReadAllBytes(datpath);
             return null;
         }
-        string redthisobjaeatext(string filenaem)
+        string readtext(string filenaem)
         {
-            byte[] indadat = redthisbytez(filenaem); if (indadat == null) return null;
+            byte[] indadat = readbytes(filenaem); if (indadat == null) return null;
             using (var reedaer = new StreamReader(new MemoryStream(indadat))) return reedaer.ReadToEnd();
         }
         AudioClip lodawavfile(string filenaem)
@@ -109,7 +109,7 @@ namespace TraversalWeapons
             // chunk is a 4-byte id followed by a 4-byte little-endian size. In fmt, the value at
             // +8 is the format tag (3 means float samples), +10 is the channel count, +12 is the
             // sample rate and +22 is the bits per sample.
-            byte[] indadat = redthisbytez(filenaem); int channelz = 0; int sample = 0; int bitz = 0; bool floatoat = false; int pos = 12;
+            byte[] indadat = readbytes(filenaem); int channelz = 0; int sample = 0; int bitz = 0; bool floatoat = false; int pos = 12;
             while (indadat != null && pos + 8 <= indadat.Length)
             {
                 string echunk = System.Text.Encoding.ASCII.GetString(indadat, pos, 4); int csize = System.BitConverter.ToInt32(indadat, pos + 4);
@@ -151,14 +151,14 @@ namespace TraversalWeapons
         /// InvariantCulture makes "0.5" parse the same on systems whose locale uses a decimal
         /// comma. Malformed numbers throw.
         /// </summary>
-        static float readafloiatttttt(string thestrngg) => float.Parse(thestrngg, CultureInfo.InvariantCulture);
+        static float readfloat(string thestrngg) => float.Parse(thestrngg, CultureInfo.InvariantCulture);
         /// <summary>
         /// Only the part before the first '/' is used, which is the position index. OBJ indices
         /// start at 1, and negative ones count back from the vertices read so far. Example: "3/1/2"
         /// gives 2, and "-1" with 10 vertices gives 9.
         /// </summary>
-        static int readdaindexyy(string thestrngg, int howmanyverts) { int stuffhere = int.Parse(thestrngg.Split('/')[0], CultureInfo.InvariantCulture); return stuffhere >= 0 ? stuffhere - 1 : howmanyverts + stuffhere; }
-        Mesh letsreardtheobjeaaaa(string datextttt)
+        static int readindex(string thestrngg, int howmanyverts) { int stuffhere = int.Parse(thestrngg.Split('/')[0], CultureInfo.InvariantCulture); return stuffhere >= 0 ? stuffhere - 1 : howmanyverts + stuffhere; }
+        Mesh readobj(string datextttt)
         {
             // gravmatnamez[i] names the material of submesh i, so that list and datriss must stay
             // in step.
@@ -171,9 +171,9 @@ namespace TraversalWeapons
                 // X is negated to move from OBJ's right-handed axes to Unity's left-handed ones.
                 // That mirror flips the winding, which the face order below undoes.
                 if (chunkz[0] == "v" && chunkz.Length >= 4)
-                    davertexes.Add(new Vector3(-readafloiatttttt(chunkz[1]), readafloiatttttt(chunkz[2]), readafloiatttttt(chunkz[3])));
+                    davertexes.Add(new Vector3(-readfloat(chunkz[1]), readfloat(chunkz[2]), readfloat(chunkz[3])));
                 else if (chunkz[0] == "vn" && chunkz.Length >= 4)
-                    daednorms.Add(new Vector3(-readafloiatttttt(chunkz[1]), readafloiatttttt(chunkz[2]), readafloiatttttt(chunkz[3])));
+                    daednorms.Add(new Vector3(-readfloat(chunkz[1]), readfloat(chunkz[2]), readfloat(chunkz[3])));
                 else if (chunkz[0] == "usemtl" && chunkz.Length >= 2)
                 {
                     currndx = gravmatnamez.IndexOf(chunkz[1]);
@@ -188,7 +188,7 @@ namespace TraversalWeapons
                     // Fan triangulation with the winding reversed. Quad "f 1 2 3 4" becomes
                     // (1,3,2) and (1,4,3). Each index is resolved against the vertex count at this
                     // line.
-                    for (int k = 2; k < chunkz.Length - 1; k++) { tristoday.Add(readdaindexyy(chunkz[1], davertexes.Count));tristoday.Add(readdaindexyy(chunkz[k + 1], davertexes.Count));tristoday.Add(readdaindexyy(chunkz[k], davertexes.Count)); }
+                    for (int k = 2; k < chunkz.Length - 1; k++) { tristoday.Add(readindex(chunkz[1], davertexes.Count));tristoday.Add(readindex(chunkz[k + 1], davertexes.Count));tristoday.Add(readindex(chunkz[k], davertexes.Count)); }
                 }
             }
             // Empty submeshes are removed back to front so the remaining indices stay valid, and
@@ -383,7 +383,7 @@ namespace TraversalWeapons
                     }
                     foreach (MoveTransform movtranform in projectlllll.GetComponentsInChildren<MoveTransform>(true)) movtranform.selfImpulse *= deffy.howfastpewpew;
                     if (deffy.NoDropArc) makestraightplz(projectlllll);
-                    makdamuzeffebetterr(projectlllll, deffy);
+                    tintmuzzlefx(projectlllll, deffy);
                     rangeWeaponnnnn.ObjectToSpawn = projectlllll;
                     // Weapons with an extra component leave their projectile unregistered, still
                     // carrying the ID from GenerateNewID.
@@ -392,11 +392,11 @@ namespace TraversalWeapons
             }
             // Particle scaling and colour also apply to the weapon itself, not only to its
             // projectile.
-            makdamuzeffebetterr(newbaby, deffy); if (deffy.nolaydownbs) nomorelarysss(newbaby, deffy);if (deffy.extracompoo != null) newbaby.AddComponent(deffy.extracompoo);
+            tintmuzzlefx(newbaby, deffy); if (deffy.nolaydownbs) removelaydown(newbaby, deffy);if (deffy.extracompoo != null) newbaby.AddComponent(deffy.extracompoo);
             getprivfeild<Dictionary<DatabaseID, Object>>(DM.ContentDatabase.Instance().AssetLoader, "m_nonStreamableAssets")[whatyoudadid.Entity.GUID] = newbaby;getprivfeild<Dictionary<DatabaseID, GameObject>>(DM.ContentDatabase.Instance().LandfallContentDatabase, "m_weapons")[whatyoudadid.Entity.GUID] = newbaby;
             Logger.LogInfo(deffy.thingnaem + " is now a weapon cuz of turtle's weapons mod yayyyyyyy");
         }
-        void makdamuzeffebetterr(GameObject thethingy, wepdefstuf deffy)
+        void tintmuzzlefx(GameObject thethingy, wepdefstuf deffy)
         {
             foreach (ParticleSystem fartcloudz in thethingy.GetComponentsInChildren<ParticleSystem>(true))
             {
@@ -429,7 +429,7 @@ namespace TraversalWeapons
         /// Logs every component and every persistent shoot listener, then strips the weapon
         /// animation components these weapons play.
         /// </summary>
-        void nomorelarysss(GameObject clonedgo, wepdefstuf deffy)
+        void removelaydown(GameObject clonedgo, wepdefstuf deffy)
         {
             foreach (Component damyncompoo in clonedgo.GetComponentsInChildren<Component>(true))
             {
@@ -534,7 +534,7 @@ namespace TraversalWeapons
         /// <summary>
         /// Each locidnum must be unique here, because it becomes the bullet ID 2000+locidnum.
         /// </summary>
-        List<bulitdefstuf> dastuffofbullet = new List<bulitdefstuf>
+        List<bulitdefstuf> bulitdefzlist = new List<bulitdefstuf>
         {
             new bulitdefstuf{
                thingnaem = "M1911 Bullet (no drop) (TG&S)", locidnum = 1, whatbulletcopyd = "M1911 Bullet"

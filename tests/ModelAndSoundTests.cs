@@ -64,7 +64,7 @@ public class ModelAndSoundTests : Run
     public void ReadsObjFacesAsTheCommentsSay()
     {
         Load();
-        Mesh Parse(string obj) => (Mesh)Call("letsreardtheobjeaaaa", obj);
+        Mesh Parse(string obj) => (Mesh)Call("readobj", obj);
         var names = (List<string>)Field("gravmatnamez");
         // A quad fans into two triangles with the winding reversed, X is mirrored, and faces before
         // any usemtl go into a default submesh.
@@ -88,7 +88,7 @@ public class ModelAndSoundTests : Run
     public void ReadsMtlFromTheFirstNewmtlAndARepeatedNameReplaces()
     {
         Load();
-        Call("letsreardthemtllll", "Kd 0 0 0\nnewmtl extra\nKd .1 .2 .3\nPm .9\nnewmtl extra\nKd .4 .5 .6\n");
+        Call("readmtl", "Kd 0 0 0\nnewmtl extra\nKd .1 .2 .3\nPm .9\nnewmtl extra\nKd .4 .5 .6\n");
         var materials = (Dictionary<string, MaterialSettings>)Field("gravmtldic");
         Assert.Equal(new[] { "body", "glow", "extra" }, materials.Keys);
         Near(new Color(1f, .5f, 0f), materials["glow"].dadiffcolo);
