@@ -109,31 +109,31 @@ namespace TraversalWeapons
             // chunk is a 4-byte id followed by a 4-byte little-endian size. In fmt, the value at
             // +8 is the format tag (3 means float samples), +10 is the channel count, +12 is the
             // sample rate and +22 is the bits per sample.
-            byte[] indadat = readbytes(filenaem); int channelz = 0; int sample = 0; int bitz = 0; bool floatoat = false; int pos = 12;
+            byte[] indadat = readbytes(filenaem); int channelz = 0; int samplerate = 0; int bitz = 0; bool isfloat = false; int pos = 12;
             while (indadat != null && pos + 8 <= indadat.Length)
             {
                 string echunk = System.Text.Encoding.ASCII.GetString(indadat, pos, 4); int csize = System.BitConverter.ToInt32(indadat, pos + 4);
-                if (echunk == "fmt ") { floatoat = System.BitConverter.ToInt16(indadat, pos + 8) == 3; channelz = System.BitConverter.ToInt16(indadat, pos + 10); sample = System.BitConverter.ToInt32(indadat, pos + 12); bitz = System.BitConverter.ToInt16(indadat, pos + 22); }
+                if (echunk == "fmt ") { isfloat = System.BitConverter.ToInt16(indadat, pos + 8) == 3; channelz = System.BitConverter.ToInt16(indadat, pos + 10); samplerate = System.BitConverter.ToInt32(indadat, pos + 12); bitz = System.BitConverter.ToInt16(indadat, pos + 22); }
                 else if (echunk == "data" && channelz > 0 && bitz >= 8 && bitz <= 32 && bitz % 8 == 0)
                 {
                     // A negative size or a size that runs past the end is clamped to the bytes
                     // left. The result is rounded down to whole frames. Example: 16-bit stereo
                     // with 1003 bytes gives 1003/2 = 501, then 501/2 = 250 frames, so 500 floats.
-                    int presample = bitz / 8; float[] daaudio = new float[((csize < 0 || pos + 8 + csize > indadat.Length ? indadat.Length - pos - 8 : csize) / presample / channelz) * channelz];
+                    int bytespersample = bitz / 8; float[] daaudio = new float[((csize < 0 || pos + 8 + csize > indadat.Length ? indadat.Length - pos - 8 : csize) / bytespersample / channelz) * channelz];
                     for (int i = 0; i < daaudio.Length; i++)
                     {
-                        int ofset = pos + 8 + i * presample;
+                        int ofset = pos + 8 + i * bytespersample;
                         // 8-bit samples are unsigned and centred on 128. The 24-bit case shifts
                         // the three bytes into the top of an int so the sign carries, then divides
                         // by 2^31.
                         if (bitz == 8) daaudio[i] = (indadat[ofset] - 128) / 128f;
                         else if (bitz == 16) daaudio[i] = System.BitConverter.ToInt16(indadat, ofset) / 32768f;
                         else if (bitz == 24) daaudio[i] = ((indadat[ofset] << 8) | (indadat[ofset + 1] << 16) | (indadat[ofset + 2] << 24)) / 2147483648f;
-                        else daaudio[i] = floatoat ? System.BitConverter.ToSingle(indadat, ofset) : System.BitConverter.ToInt32(indadat, ofset) / 2147483648f;
+                        else daaudio[i] = isfloat ? System.BitConverter.ToSingle(indadat, ofset) : System.BitConverter.ToInt32(indadat, ofset) / 2147483648f;
                     }
                     // Clip length is counted in frames, so the sample count is divided by the
                     // channel count.
-                    AudioClip audioclip = AudioClip.Create(filenaem, daaudio.Length / channelz, channelz, sample, false); audioclip.SetData(daaudio, 0);
+                    AudioClip audioclip = AudioClip.Create(filenaem, daaudio.Length / channelz, channelz, samplerate, false); audioclip.SetData(daaudio, 0);
                     audioclip.hideFlags = HideFlags.DontUnloadUnusedAsset;
                     return audioclip;
                 }
@@ -157,12 +157,12 @@ namespace TraversalWeapons
         /// start at 1, and negative ones count back from the vertices read so far. Example: "3/1/2"
         /// gives 2, and "-1" with 10 vertices gives 9.
         /// </summary>
-        static int readindex(string thestrngg, int howmanyverts) { int stuffhere = int.Parse(thestrngg.Split('/')[0], CultureInfo.InvariantCulture); return stuffhere >= 0 ? stuffhere - 1 : howmanyverts + stuffhere; }
+        static int readindex(string thestrngg, int howmanyverts) { int index = int.Parse(thestrngg.Split('/')[0], CultureInfo.InvariantCulture); return index >= 0 ? index - 1 : howmanyverts + index; }
         Mesh readobj(string datextttt)
         {
             // gravmatnamez[i] names the material of submesh i, so that list and datriss must stay
             // in step.
-            List<Vector3> davertexes = new List<Vector3>();List<Vector3> daednorms = new List<Vector3>();List<List<int>> datriss = new List<List<int>>();gravmatnamez.Clear();
+            List<Vector3> davertexes = new List<Vector3>();List<Vector3> danorms = new List<Vector3>();List<List<int>> datriss = new List<List<int>>();gravmatnamez.Clear();
             int currndx = -1;
             foreach (string thelineee in datextttt.Split('\n'))
             {
@@ -173,7 +173,7 @@ namespace TraversalWeapons
                 if (chunkz[0] == "v" && chunkz.Length >= 4)
                     davertexes.Add(new Vector3(-readfloat(chunkz[1]), readfloat(chunkz[2]), readfloat(chunkz[3])));
                 else if (chunkz[0] == "vn" && chunkz.Length >= 4)
-                    daednorms.Add(new Vector3(-readfloat(chunkz[1]), readfloat(chunkz[2]), readfloat(chunkz[3])));
+                    danorms.Add(new Vector3(-readfloat(chunkz[1]), readfloat(chunkz[2]), readfloat(chunkz[3])));
                 else if (chunkz[0] == "usemtl" && chunkz.Length >= 2)
                 {
                     currndx = gravmatnamez.IndexOf(chunkz[1]);
@@ -195,16 +195,16 @@ namespace TraversalWeapons
             // the name list is kept aligned.
             for (int i = datriss.Count - 1; i >= 0; i--) if (datriss[i].Count == 0) { datriss.RemoveAt(i); gravmatnamez.RemoveAt(i); }
             if (davertexes.Count == 0 || datriss.Count == 0) return null;
-            Mesh mdeh = new Mesh();
-            mdeh.name = "gravgunmesh"; mdeh.hideFlags = HideFlags.DontUnloadUnusedAsset;
+            Mesh mesh = new Mesh();
+            mesh.name = "gravgunmesh"; mesh.hideFlags = HideFlags.DontUnloadUnusedAsset;
             // Vertices and the submesh count must be set before SetTriangles, which checks indices
             // against them.
-            mdeh.vertices = davertexes.ToArray(); mdeh.subMeshCount = datriss.Count;
-            for (int i = 0; i < datriss.Count; i++) mdeh.SetTriangles(datriss[i].ToArray(), i);
+            mesh.vertices = davertexes.ToArray(); mesh.subMeshCount = datriss.Count;
+            for (int i = 0; i < datriss.Count; i++) mesh.SetTriangles(datriss[i].ToArray(), i);
             // File normals are used only when there is exactly one per vertex. Otherwise they are
             // recalculated.
-            if (daednorms.Count == davertexes.Count) mdeh.normals = daednorms.ToArray(); else mdeh.RecalculateNormals();
-            mdeh.RecalculateBounds(); return mdeh;
+            if (danorms.Count == davertexes.Count) mesh.normals = danorms.ToArray(); else mesh.RecalculateNormals();
+            mesh.RecalculateBounds(); return mesh;
         }
         Material makegravmat(Material basemat, MaterialSettings thismtl)
         {
@@ -242,9 +242,9 @@ namespace TraversalWeapons
                 if (havmat == null && originalmeshrender.sharedMaterial != null) havmat = originalmeshrender.sharedMaterial;
                 originalmeshrender.enabled = false;
             }
-            foreach (SkinnedMeshRenderer skinyeskin in clonedgo.GetComponentsInChildren<SkinnedMeshRenderer>(true)) skinyeskin.enabled = false;
-            foreach (ParticleSystem patclepama in clonedgo.GetComponentsInChildren<ParticleSystem>(true)) { patclepama.Stop(); patclepama.GetComponent<ParticleSystemRenderer>().enabled = false; }
-            foreach (TrailRenderer fatxplzmy in clonedgo.GetComponentsInChildren<TrailRenderer>(true)) fatxplzmy.enabled = false;
+            foreach (SkinnedMeshRenderer skinrenderer in clonedgo.GetComponentsInChildren<SkinnedMeshRenderer>(true)) skinrenderer.enabled = false;
+            foreach (ParticleSystem particles in clonedgo.GetComponentsInChildren<ParticleSystem>(true)) { particles.Stop(); particles.GetComponent<ParticleSystemRenderer>().enabled = false; }
+            foreach (TrailRenderer trail in clonedgo.GetComponentsInChildren<TrailRenderer>(true)) trail.enabled = false;
 
             // Built once and shared by every clone. Only the first clone's base material is ever
             // used.
@@ -254,8 +254,8 @@ namespace TraversalWeapons
                 for (int i = 0; i < whatdagravgunmadeof.Length; i++)
                 {
                     // A submesh with no matching .mtl entry gets a default MaterialSettings.
-                    if (i >= gravmatnamez.Count || !gravmtldic.TryGetValue(gravmatnamez[i], out MaterialSettings tebgi)) tebgi = new MaterialSettings();
-                    whatdagravgunmadeof[i] = makegravmat(havmat, tebgi);
+                    if (i >= gravmatnamez.Count || !gravmtldic.TryGetValue(gravmatnamez[i], out MaterialSettings settings)) settings = new MaterialSettings();
+                    whatdagravgunmadeof[i] = makegravmat(havmat, settings);
                 }
             }
 
@@ -268,23 +268,23 @@ namespace TraversalWeapons
             // scaled by the 2x holder scale.
             gravymodelholde.transform.position += handright.transform.position - gravymodelholde.transform.TransformPoint(new Vector3(0f, .046f, -.21f));handleft.transform.position = gravymodelholde.transform.TransformPoint(new Vector3(-.165f, .053f, -.119f));
             gravymodelholde.AddComponent<MeshFilter>().sharedMesh = gravmodelmesh;
-            MeshRenderer mesherenderererer = gravymodelholde.AddComponent<MeshRenderer>(); mesherenderererer.sharedMaterials = whatdagravgunmadeof; mesherenderererer.shadowCastingMode = ShadowCastingMode.Off;
+            MeshRenderer meshrenderer = gravymodelholde.AddComponent<MeshRenderer>(); meshrenderer.sharedMaterials = whatdagravgunmadeof; meshrenderer.shadowCastingMode = ShadowCastingMode.Off;
 
         }
         void addbulletz(bulitdefstuf deffy)
         {
-            GameObject galassjustlikereal = findbulletlol(deffy.whatbulletcopyd);if (galassjustlikereal == null) { Logger.LogWarning("couldnt find " + deffy.whatbulletcopyd + " so " + deffy.thingnaem + " iaeja8rha0y8rgvaw8 :("); return; }
-            GameObject theclownbulletpsyco = Object.Instantiate(galassjustlikereal, thehidnpool.transform); theclownbulletpsyco.name = deffy.thingnaem;
+            GameObject sourcebullet = findbulletlol(deffy.whatbulletcopyd);if (sourcebullet == null) { Logger.LogWarning("couldnt find " + deffy.whatbulletcopyd + " so " + deffy.thingnaem + " iaeja8rha0y8rgvaw8 :("); return; }
+            GameObject newbullet = Object.Instantiate(sourcebullet, thehidnpool.transform); newbullet.name = deffy.thingnaem;
             // Prefabs without a ProjectileEntity are discarded.
-            ProjectileEntity pojimp = theclownbulletpsyco.GetComponentInChildren<ProjectileEntity>(true);if (pojimp == null) { Object.Destroy(theclownbulletpsyco); return; }
+            ProjectileEntity projentity = newbullet.GetComponentInChildren<ProjectileEntity>(true);if (projentity == null) { Object.Destroy(newbullet); return; }
             // IDs share 738201500 and use separate ranges: weapons get locidnum, their projectiles
             // 1000+locidnum, and these bullets 2000+locidnum. So bullet 3 is 2003. The ranges stay
             // apart only while locidnum stays below 1000.
-            pojimp.Entity.Name = deffy.thingnaem; pojimp.Entity.GUID = new DatabaseID(738201500, 2000 + deffy.locidnum);
-            foreach (MoveTransform moviee in theclownbulletpsyco.GetComponentsInChildren<MoveTransform>(true)) moviee.gravity = 0f;
+            projentity.Entity.Name = deffy.thingnaem; projentity.Entity.GUID = new DatabaseID(738201500, 2000 + deffy.locidnum);
+            foreach (MoveTransform moviee in newbullet.GetComponentsInChildren<MoveTransform>(true)) moviee.gravity = 0f;
             // Written straight into the database's private tables so lookups by this ID resolve.
             // The same ID must go into both tables.
-            getprivfeild<Dictionary<DatabaseID, Object>>(DM.ContentDatabase.Instance().AssetLoader, "m_nonStreamableAssets")[pojimp.Entity.GUID] = theclownbulletpsyco;getprivfeild<Dictionary<DatabaseID, GameObject>>(DM.ContentDatabase.Instance().LandfallContentDatabase, "m_projectiles")[pojimp.Entity.GUID] = theclownbulletpsyco;
+            getprivfeild<Dictionary<DatabaseID, Object>>(DM.ContentDatabase.Instance().AssetLoader, "m_nonStreamableAssets")[projentity.Entity.GUID] = newbullet;getprivfeild<Dictionary<DatabaseID, GameObject>>(DM.ContentDatabase.Instance().LandfallContentDatabase, "m_projectiles")[projentity.Entity.GUID] = newbullet;
             Logger.LogInfo(deffy.thingnaem + " is now a bull that doesnt fall cuz of how awesome turtle is");
         }
         /// <summary>
@@ -296,24 +296,24 @@ namespace TraversalWeapons
         {
             string wewantthis = squishdastring(nametofindd);string wewantthisfirstwordd = squishdastring(nametofindd.Split(' ')[0]);
             Dictionary<string, string> daltext = Localizer.GetLanguage(Localizer.Language.EN);
-            GameObject ifNOTTHIS = null;List<string> lilnamesz = new List<string>();
-            foreach (GameObject gyuab in DM.ContentDatabase.Instance().LandfallContentDatabase.GetProjectiles())
+            GameObject fuzzymatch = null;List<string> lilnamesz = new List<string>();
+            foreach (GameObject projectile in DM.ContentDatabase.Instance().LandfallContentDatabase.GetProjectiles())
             {
-                if (gyuab == null) continue;
-                List<string> bullinfo = new List<string>(){gyuab.name};
-                ProjectileEntity projimpl = gyuab.GetComponentInChildren<ProjectileEntity>(true);
-                if (projimpl != null && projimpl.Entity != null) { bullinfo.Add(projimpl.DisplayName);bullinfo.Add(projimpl.Entity.Name); if (!string.IsNullOrEmpty(projimpl.Entity.Name) && daltext.TryGetValue(projimpl.Entity.Name, out string loltext)) bullinfo.Add(loltext); }
+                if (projectile == null) continue;
+                List<string> bullinfo = new List<string>(){projectile.name};
+                ProjectileEntity projentity = projectile.GetComponentInChildren<ProjectileEntity>(true);
+                if (projentity != null && projentity.Entity != null) { bullinfo.Add(projentity.DisplayName);bullinfo.Add(projentity.Entity.Name); if (!string.IsNullOrEmpty(projentity.Entity.Name) && daltext.TryGetValue(projentity.Entity.Name, out string entext)) bullinfo.Add(entext); }
                 foreach (string target in bullinfo)
                 {
                     // Empty names are skipped. Otherwise an empty query would be contained in
                     // every name.
                     string whattheycallit = squishdastring(target);if (whattheycallit.Length == 0) continue;
-                    if (whattheycallit == wewantthis) return gyuab;
-                    if (ifNOTTHIS == null && whattheycallit.Contains(wewantthis)) ifNOTTHIS = gyuab;
+                    if (whattheycallit == wewantthis) return projectile;
+                    if (fuzzymatch == null && whattheycallit.Contains(wewantthis)) fuzzymatch = projectile;
                     if (lilnamesz.Count < 20 && whattheycallit.Contains(wewantthisfirstwordd)) lilnamesz.Add(target);
                 }
             }
-            if (ifNOTTHIS != null) return ifNOTTHIS;Logger.LogWarning("proj  names with " + wewantthisfirstwordd + "  in them: " + string.Join(" ee ", lilnamesz.ToArray()));
+            if (fuzzymatch != null) return fuzzymatch;Logger.LogWarning("proj  names with " + wewantthisfirstwordd + "  in them: " + string.Join(" ee ", lilnamesz.ToArray()));
             return null;
         }
         /// <summary>
@@ -323,23 +323,23 @@ namespace TraversalWeapons
         static string squishdastring(string thestrngg)
         {
             if (string.IsNullOrEmpty(thestrngg)) return "";
-            var retextst = new StringBuilder(); var thestrnggg = thestrngg;
-            for (int i = 0; i < thestrnggg.Length; i++)
+            var squished = new StringBuilder();
+            for (int i = 0; i < thestrngg.Length; i++)
             {
-                char rawrrr = thestrnggg[i];if (char.IsLetterOrDigit(rawrrr)) retextst.Append(char.ToLowerInvariant(rawrrr));
+                char letter = thestrngg[i];if (char.IsLetterOrDigit(letter)) squished.Append(char.ToLowerInvariant(letter));
             }
-            return retextst.ToString();
+            return squished.ToString();
         }
         void addweppon(wepdefstuf deffy)
         {
-            GameObject whatitlooksliked = findwepon(deffy.whatwepcloneme, deffy.fuzzimatchok);if (whatitlooksliked == null) { Logger.LogWarning("couldnt find " + deffy.whatwepcloneme + " so " + deffy.thingnaem + " non ooooooooo :("); return; }
-            GameObject newbaby= Object.Instantiate(whatitlooksliked, thehidnpool.transform); newbaby.name = deffy.thingnaem;
+            GameObject sourcewep = findwepon(deffy.whatwepcloneme, deffy.fuzzimatchok);if (sourcewep == null) { Logger.LogWarning("couldnt find " + deffy.whatwepcloneme + " so " + deffy.thingnaem + " non ooooooooo :("); return; }
+            GameObject newbaby= Object.Instantiate(sourcewep, thehidnpool.transform); newbaby.name = deffy.thingnaem;
             if (deffy.UsesGravity) swapingravmodel(newbaby);
-            WeaponItem whatyoudadid = newbaby.GetComponentInChildren<WeaponItem>(true);Weapon dawep = newbaby.GetComponentInChildren<Weapon>(true);
-            if (whatyoudadid == null || dawep == null) { Object.Destroy(newbaby); Logger.LogWarning(deffy.whatwepcloneme + " has no weapitem or weap on it so " + deffy.thingnaem + " is not happeningggg :("); return; }
+            WeaponItem wepitem = newbaby.GetComponentInChildren<WeaponItem>(true);Weapon dawep = newbaby.GetComponentInChildren<Weapon>(true);
+            if (wepitem == null || dawep == null) { Object.Destroy(newbaby); Logger.LogWarning(deffy.whatwepcloneme + " has no weapitem or weap on it so " + deffy.thingnaem + " is not happeningggg :("); return; }
             // The clone's original tags are replaced by this single Item tag.
-            whatyoudadid.tags = new List<CharacterItem.Tag> { new CharacterItem.Tag { tagType = CharacterItem.TagType.Item, value = "Turtle's Gear & Stuff" } };
-            whatyoudadid.Entity.Name = deffy.thingnaem; whatyoudadid.Entity.GUID = new DatabaseID(738201500, deffy.locidnum);
+            wepitem.tags = new List<CharacterItem.Tag> { new CharacterItem.Tag { tagType = CharacterItem.TagType.Item, value = "Turtle's Gear & Stuff" } };
+            wepitem.Entity.Name = deffy.thingnaem; wepitem.Entity.GUID = new DatabaseID(738201500, deffy.locidnum);
             // NaN in a definition means the cloned value is kept.
             if (!float.IsNaN(deffy.waitbetwnshots)) dawep.internalCooldown = deffy.waitbetwnshots;
             if (!float.IsNaN(deffy.howfarcanshoot)) dawep.maxRange = deffy.howfarcanshoot;
@@ -354,7 +354,7 @@ namespace TraversalWeapons
                     // The projectile is cloned so these edits never touch the prefab the source
                     // weapon still uses.
                     GameObject projectlllll = Object.Instantiate(rangeWeaponnnnn.ObjectToSpawn, thehidnpool.transform); projectlllll.name = deffy.thingnaem + " Shoot";
-                    ProjectileEntity pojimp = projectlllll.GetComponentInChildren<ProjectileEntity>(true);if (pojimp != null) { pojimp.Entity.Name = deffy.thingnaem + " Shoot"; pojimp.Entity.GenerateNewID(); }
+                    ProjectileEntity projentity = projectlllll.GetComponentInChildren<ProjectileEntity>(true);if (projentity != null) { projentity.Entity.Name = deffy.thingnaem + " Shoot"; projentity.Entity.GenerateNewID(); }
                     foreach (ProjectileHit hhhitz in projectlllll.GetComponentsInChildren<ProjectileHit>(true))
                     {
                         if (!float.IsNaN(deffy.howhardowie)) hhhitz.damage = deffy.howhardowie;
@@ -362,55 +362,55 @@ namespace TraversalWeapons
                         if (deffy.DamagesFriendlies) { hhhitz.alwaysHitTeamMates = true; hhhitz.ignoreTeamMates = false; }
                         if (deffy.NoHit) { hhhitz.objectsToSpawn = new ObjectToSpawn[0]; hhhitz.hitEvents = new HitEvents[0]; hhhitz.onUnitsEvent = new HitEvents[0]; }
                     }
-                    foreach (CollisionWeapon coliwepp in projectlllll.GetComponentsInChildren<CollisionWeapon>(true)) { if (!float.IsNaN(deffy.howhardowie)) coliwepp.damage = deffy.howhardowie; if (!float.IsNaN(deffy.howfarlaunchem)) coliwepp.onImpactForce = deffy.howfarlaunchem; }
+                    foreach (CollisionWeapon colwep in projectlllll.GetComponentsInChildren<CollisionWeapon>(true)) { if (!float.IsNaN(deffy.howhardowie)) colwep.damage = deffy.howhardowie; if (!float.IsNaN(deffy.howfarlaunchem)) colwep.onImpactForce = deffy.howfarlaunchem; }
                     if (deffy.NoHit)
                     {
-                        foreach (ProjectileHitEffect nhitfx in projectlllll.GetComponentsInChildren<ProjectileHitEffect>(true))
+                        foreach (ProjectileHitEffect hitfx in projectlllll.GetComponentsInChildren<ProjectileHitEffect>(true))
                         {
                             // Sound and bounce effects survive. DestroyImmediate removes the other
                             // effects now; Destroy would defer removal until the end of the frame.
-                            if (nhitfx is ProjectileSound || nhitfx is ProjectileBounce) continue;
-                            Object.DestroyImmediate(nhitfx);
+                            if (hitfx is ProjectileSound || hitfx is ProjectileBounce) continue;
+                            Object.DestroyImmediate(hitfx);
                         }
-                        foreach (CollisionWeaponEffect coliwefetfe in projectlllll.GetComponentsInChildren<CollisionWeaponEffect>(true)) Object.DestroyImmediate(coliwefetfe);
+                        foreach (CollisionWeaponEffect colfx in projectlllll.GetComponentsInChildren<CollisionWeaponEffect>(true)) Object.DestroyImmediate(colfx);
                     }
                     // Added after the NoHit sweep, so the sweep cannot remove it. Only the first
                     // ProjectileHit gets it.
                     if (deffy.hitfxcompoo != null)
                     {
-                        ProjectileHit pithit = projectlllll.GetComponentInChildren<ProjectileHit>(true);
-                        if (pithit != null) pithit.gameObject.AddComponent(deffy.hitfxcompoo);
+                        ProjectileHit firsthit = projectlllll.GetComponentInChildren<ProjectileHit>(true);
+                        if (firsthit != null) firsthit.gameObject.AddComponent(deffy.hitfxcompoo);
                     }
-                    foreach (MoveTransform movtranform in projectlllll.GetComponentsInChildren<MoveTransform>(true)) movtranform.selfImpulse *= deffy.howfastpewpew;
+                    foreach (MoveTransform movetransform in projectlllll.GetComponentsInChildren<MoveTransform>(true)) movetransform.selfImpulse *= deffy.howfastpewpew;
                     if (deffy.NoDropArc) makestraightplz(projectlllll);
                     tintmuzzlefx(projectlllll, deffy);
                     rangeWeaponnnnn.ObjectToSpawn = projectlllll;
                     // Weapons with an extra component leave their projectile unregistered, still
                     // carrying the ID from GenerateNewID.
-                    if (deffy.extracompoo == null && pojimp != null) { pojimp.Entity.GUID = new DatabaseID(738201500, 1000 + deffy.locidnum);getprivfeild<Dictionary<DatabaseID, Object>>(DM.ContentDatabase.Instance().AssetLoader, "m_nonStreamableAssets")[pojimp.Entity.GUID] = projectlllll;getprivfeild<Dictionary<DatabaseID, GameObject>>(DM.ContentDatabase.Instance().LandfallContentDatabase, "m_projectiles")[pojimp.Entity.GUID] = projectlllll; }
+                    if (deffy.extracompoo == null && projentity != null) { projentity.Entity.GUID = new DatabaseID(738201500, 1000 + deffy.locidnum);getprivfeild<Dictionary<DatabaseID, Object>>(DM.ContentDatabase.Instance().AssetLoader, "m_nonStreamableAssets")[projentity.Entity.GUID] = projectlllll;getprivfeild<Dictionary<DatabaseID, GameObject>>(DM.ContentDatabase.Instance().LandfallContentDatabase, "m_projectiles")[projentity.Entity.GUID] = projectlllll; }
                 }
             }
             // Particle scaling and colour also apply to the weapon itself, not only to its
             // projectile.
             tintmuzzlefx(newbaby, deffy); if (deffy.nolaydownbs) removelaydown(newbaby, deffy);if (deffy.extracompoo != null) newbaby.AddComponent(deffy.extracompoo);
-            getprivfeild<Dictionary<DatabaseID, Object>>(DM.ContentDatabase.Instance().AssetLoader, "m_nonStreamableAssets")[whatyoudadid.Entity.GUID] = newbaby;getprivfeild<Dictionary<DatabaseID, GameObject>>(DM.ContentDatabase.Instance().LandfallContentDatabase, "m_weapons")[whatyoudadid.Entity.GUID] = newbaby;
+            getprivfeild<Dictionary<DatabaseID, Object>>(DM.ContentDatabase.Instance().AssetLoader, "m_nonStreamableAssets")[wepitem.Entity.GUID] = newbaby;getprivfeild<Dictionary<DatabaseID, GameObject>>(DM.ContentDatabase.Instance().LandfallContentDatabase, "m_weapons")[wepitem.Entity.GUID] = newbaby;
             Logger.LogInfo(deffy.thingnaem + " is now a weapon cuz of turtle's weapons mod yayyyyyyy");
         }
         void tintmuzzlefx(GameObject thethingy, wepdefstuf deffy)
         {
-            foreach (ParticleSystem fartcloudz in thethingy.GetComponentsInChildren<ParticleSystem>(true))
+            foreach (ParticleSystem particles in thethingy.GetComponentsInChildren<ParticleSystem>(true))
             {
-                ParticleSystem.MainModule mainmoddd = fartcloudz.main;
+                ParticleSystem.MainModule mainmoddd = particles.main;
                 // Trails fade from the flash colour to the same colour at zero alpha.
                 if (deffy.muzcolrflash.HasValue) mainmoddd.startColor = deffy.muzcolrflash.Value;
                 mainmoddd.startSizeMultiplier *= deffy.howbigparticls;
             }
             if (deffy.muzcolrflash.HasValue)
             {
-                Color lmaoXDxd = deffy.muzcolrflash.Value;
-                foreach (TrailRenderer putortylees in thethingy.GetComponentsInChildren<TrailRenderer>(true)) {
-                    putortylees.startColor = lmaoXDxd;
-                    putortylees.endColor = new Color(lmaoXDxd.r, lmaoXDxd.g, lmaoXDxd.b, 0f);
+                Color flashcolor = deffy.muzcolrflash.Value;
+                foreach (TrailRenderer trail in thethingy.GetComponentsInChildren<TrailRenderer>(true)) {
+                    trail.startColor = flashcolor;
+                    trail.endColor = new Color(flashcolor.r, flashcolor.g, flashcolor.b, 0f);
                 }
             }
         }
@@ -420,10 +420,10 @@ namespace TraversalWeapons
         /// </summary>
         void makestraightplz(GameObject theprojectl)
         {
-            foreach (MoveTransform movtransformyw46 in theprojectl.GetComponentsInChildren<MoveTransform>(true)) movtransformyw46.gravity = 0f;
-            foreach (MoveTransformMissile movtranfromm in theprojectl.GetComponentsInChildren<MoveTransformMissile>(true)) movtranfromm.upForce = 0f;
-            foreach (Compensation compnstnnn in theprojectl.GetComponentsInChildren<Compensation>(true)) compnstnnn.upwardsRangeCompensation = 0f;
-            foreach (Rigidbody dadrbdy in theprojectl.GetComponentsInChildren<Rigidbody>(true)) dadrbdy.useGravity = false;
+            foreach (MoveTransform movetransform in theprojectl.GetComponentsInChildren<MoveTransform>(true)) movetransform.gravity = 0f;
+            foreach (MoveTransformMissile missile in theprojectl.GetComponentsInChildren<MoveTransformMissile>(true)) missile.upForce = 0f;
+            foreach (Compensation compensation in theprojectl.GetComponentsInChildren<Compensation>(true)) compensation.upwardsRangeCompensation = 0f;
+            foreach (Rigidbody rig in theprojectl.GetComponentsInChildren<Rigidbody>(true)) rig.useGravity = false;
         }
         /// <summary>
         /// Logs every component and every persistent shoot listener, then strips the weapon
@@ -447,14 +447,14 @@ namespace TraversalWeapons
                 dumpevntt(deffy.thingnaem, "lastShotEvent", firewepon.lastShotEvent);
             }
 
-            foreach (WeaponAnimation weapanimthatisgonew in clonedgo.GetComponentsInChildren<WeaponAnimation>(true))
+            foreach (WeaponAnimation weapanim in clonedgo.GetComponentsInChildren<WeaponAnimation>(true))
             {
-                Logger.LogInfo(deffy.thingnaem + " lost a wapanim that played this one :O  \"" + weapanimthatisgonew.animationName + "\"");
-                Object.DestroyImmediate(weapanimthatisgonew);
+                Logger.LogInfo(deffy.thingnaem + " lost a wapanim that played this one :O  \"" + weapanim.animationName + "\"");
+                Object.DestroyImmediate(weapanim);
             }
-            foreach (WeaponForceAnimation dadweapanimthatisgone in clonedgo.GetComponentsInChildren<WeaponForceAnimation>(true))
+            foreach (WeaponForceAnimation forceanim in clonedgo.GetComponentsInChildren<WeaponForceAnimation>(true))
             {
-                Logger.LogInfo(deffy.thingnaem + " lost a weaponforce anim with " + dadweapanimthatisgone.animations.Length.ToString() + " force anims :(((((((((("); Object.DestroyImmediate(dadweapanimthatisgone);
+                Logger.LogInfo(deffy.thingnaem + " lost a weaponforce anim with " + forceanim.animations.Length.ToString() + " force anims :(((((((((("); Object.DestroyImmediate(forceanim);
             }
         }
         /// <summary>
@@ -465,8 +465,8 @@ namespace TraversalWeapons
         {
             for (int index = 0; index < theunityevnt.GetPersistentEventCount(); index++)
             {
-                Object evtttt = theunityevnt.GetPersistentTarget(index);
-                Logger.LogInfo(wepnaemm + " " + evntnaem + " caldada " + (evtttt != null ? evtttt.GetType().Name : "null") + "." + theunityevnt.GetPersistentMethodName(index));
+                Object evttarget = theunityevnt.GetPersistentTarget(index);
+                Logger.LogInfo(wepnaemm + " " + evntnaem + " caldada " + (evttarget != null ? evttarget.GetType().Name : "null") + "." + theunityevnt.GetPersistentMethodName(index));
             }
         }
         /// <summary>
@@ -477,19 +477,19 @@ namespace TraversalWeapons
         GameObject findwepon(string nametofindd, bool isfuzzy = false)
         {
             Dictionary<string, string> daltext = Localizer.GetLanguage(Localizer.Language.EN);
-            string wewantthis = squishdastring(nametofindd); GameObject ifNOTTHIS = null;
+            string wewantthis = squishdastring(nametofindd); GameObject fuzzymatch = null;
             List<string> lilnamesz = new List<string>();
-            foreach (GameObject gyudbhfsg in DM.ContentDatabase.Instance().LandfallContentDatabase.GetWeapons())
+            foreach (GameObject weapon in DM.ContentDatabase.Instance().LandfallContentDatabase.GetWeapons())
             {
-                if (gyudbhfsg == null) continue;
-                WeaponItem weepitm = gyudbhfsg.GetComponentInChildren<WeaponItem>(true);string wepnambs = weepitm != null ? weepitm.Entity.Name : gyudbhfsg.name;
-                if (!daltext.TryGetValue(wepnambs, out string wewon)) wewon = wepnambs;
-                if (wewon.ToLowerInvariant() == nametofindd.ToLowerInvariant()) return gyudbhfsg;
-                string wewearntodistinguishudotherones = squishdastring(wewon);if (wewearntodistinguishudotherones.Length == 0) continue;
-                if (ifNOTTHIS == null && wewearntodistinguishudotherones.Contains(wewantthis)) ifNOTTHIS = gyudbhfsg;
-                if (lilnamesz.Count < 20 && wewearntodistinguishudotherones.Contains(wewantthis)) lilnamesz.Add(wewon);
+                if (weapon == null) continue;
+                WeaponItem wepitem = weapon.GetComponentInChildren<WeaponItem>(true);string wepname = wepitem != null ? wepitem.Entity.Name : weapon.name;
+                if (!daltext.TryGetValue(wepname, out string entext)) entext = wepname;
+                if (entext.ToLowerInvariant() == nametofindd.ToLowerInvariant()) return weapon;
+                string squished = squishdastring(entext);if (squished.Length == 0) continue;
+                if (fuzzymatch == null && squished.Contains(wewantthis)) fuzzymatch = weapon;
+                if (lilnamesz.Count < 20 && squished.Contains(wewantthis)) lilnamesz.Add(entext);
             }
-            if (isfuzzy && ifNOTTHIS != null) return ifNOTTHIS;
+            if (isfuzzy && fuzzymatch != null) return fuzzymatch;
             Logger.LogWarning("weapon names with " + wewantthis + " in them: " + string.Join(" eeeeee ", lilnamesz.ToArray()));
             return null;
         }
@@ -498,7 +498,7 @@ namespace TraversalWeapons
         /// searched because GetField never returns a base class's private fields.
         /// </summary>
         static T getprivfeild<T>(object thingtoread, string feildnaem) { FieldInfo feild = getanyfeild(thingtoread.GetType(), feildnaem);if (feild == null) return default; return (T)feild.GetValue(thingtoread); }
-        static FieldInfo getanyfeild(System.Type typpe, string feildnaem) { for (; typpe != null; typpe = typpe.BaseType) { FieldInfo feild = typpe.GetField(feildnaem, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);if (feild != null) return feild; } return null; }
+        static FieldInfo getanyfeild(System.Type type, string feildnaem) { for (; type != null; type = type.BaseType) { FieldInfo feild = type.GetField(feildnaem, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);if (feild != null) return feild; } return null; }
         List<string> gravmatnamez = new List<string>();Dictionary<string, MaterialSettings> gravmtldic = new Dictionary<string, MaterialSettings>();Mesh gravmodelmesh;Material[] whatdagravgunmadeof;
         GameObject thehidnpool;
         List<wepdefstuf> wepdefzlist = new List<wepdefstuf>
