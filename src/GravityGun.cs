@@ -60,13 +60,13 @@ namespace TraversalWeapons
             }
 
             // small orange light at the muzzle end
-            Transform makthegunpose = transform.Find("gravgunmodel");
-            GameObject obxdoll = new GameObject("gravgunfrontglow");
+            Transform gunmodel = transform.Find("gravgunmodel");
+            GameObject glowobj = new GameObject("gravgunfrontglow");
             // Parented under the model child when present, otherwise the weapon root. Passing
             // false keeps the local offset relative to that parent.
-            obxdoll.transform.SetParent(makthegunpose != null ? makthegunpose : transform, false);
-            obxdoll.transform.localPosition = new Vector3(0f, 0.07f, 0.2f);
-            makfrontglo = obxdoll.AddComponent<Light>();
+            glowobj.transform.SetParent(gunmodel != null ? gunmodel : transform, false);
+            glowobj.transform.localPosition = new Vector3(0f, 0.07f, 0.2f);
+            makfrontglo = glowobj.AddComponent<Light>();
             makfrontglo.type = LightType.Point;
             makfrontglo.color = new Color(1f, 0.5f, 0f);
             makfrontglo.range = 6f;
@@ -84,10 +84,10 @@ namespace TraversalWeapons
             }
 
             // grab a nearby prop first if there is one
-            Rigidbody derpthe = gravpuntprop.findaprop(shootdata.mainRig.position);
-            if (derpthe != null)
+            Rigidbody prop = gravpuntprop.findaprop(shootdata.mainRig.position);
+            if (prop != null)
             {
-                gravpuntprop.grabdaprop(shootdata.unit, derpthe, this);
+                gravpuntprop.grabdaprop(shootdata.unit, prop, this);
                 return;
             }
 

@@ -37,7 +37,7 @@ namespace TraversalWeapons
 
         public static float catchrang = 30f;
 
-        private static Projectile[] allthaprojz = new Projectile[0];
+        private static Projectile[] allprojs = new Projectile[0];
 
         public static void LookForProjectiles(Unit theshootr, GravityGun thegun)
         {
@@ -47,10 +47,10 @@ namespace TraversalWeapons
                 nextrefrshtimm = Time.time + 0.1f;
                 // The list is static and shared by all guns, so FindObjectsOfType runs at most
                 // once per 0.1 s however many guns scan.
-                allthaprojz = FindObjectsOfType<Projectile>();
+                allprojs = FindObjectsOfType<Projectile>();
             }
 
-            foreach (Projectile bullz in allthaprojz)
+            foreach (Projectile bullz in allprojs)
             {
                 // stop once the gun holds its maximum
                 if (thegun.howmanyheld >= GravityGun.howmanyitcanbehold)
@@ -65,8 +65,8 @@ namespace TraversalWeapons
                 }
 
                 // only projectiles of another team
-                TeamHolder firzc = bullz.GetComponent<TeamHolder>();
-                if (firzc == null || firzc.team == theshootr.Team)
+                TeamHolder projteam = bullz.GetComponent<TeamHolder>();
+                if (projteam == null || projteam.team == theshootr.Team)
                 {
                     continue;
                 }
@@ -82,10 +82,10 @@ namespace TraversalWeapons
 
                 // in range, fast enough and heading toward the catcher
                 Vector3 origvelo = themove != null ? themove.velocity : therig.velocity;
-                Vector3 thaway = theshootr.data.mainRig.position - bullz.transform.position;
+                Vector3 tocatcher = theshootr.data.mainRig.position - bullz.transform.position;
                 // A dot product of at least 0.3 means the projectile heads within about 72 degrees
                 // of the line to the catcher.
-                if (thaway.magnitude > catchrang || origvelo.magnitude < 3f || Vector3.Dot(origvelo.normalized, thaway.normalized) < 0.3f)
+                if (tocatcher.magnitude > catchrang || origvelo.magnitude < 3f || Vector3.Dot(origvelo.normalized, tocatcher.normalized) < 0.3f)
                 {
                     continue;
                 }
@@ -100,14 +100,14 @@ namespace TraversalWeapons
                 caughtone.origvelo = origvelo;
                 // Read before Start replaces the TeamHolder spawner with the catcher, so the throw
                 // can still aim at the original shooter.
-                caughtone.origshootrgo = firzc.spawner;
+                caughtone.origshootrgo = projteam.spawner;
                 // Matched by the decrement in OnDestroy, so the count follows live catches,
                 // including ones cut short.
                 thegun.howmanyheld++;
             }
         }
 
-        private static void thecatchsoundandstffff(AudioClip theclip, Vector3 wherepos)
+        private static void playcatchsound(AudioClip theclip, Vector3 wherepos)
         {
             if (Time.time < nextsfxtimm)
             {
@@ -121,7 +121,7 @@ namespace TraversalWeapons
 
         private void Start()
         {
-            StartCoroutine(returntosenderreal());
+            StartCoroutine(returntosender());
         }
 
         private void setvelo(Vector3 newvelo)
@@ -134,9 +134,9 @@ namespace TraversalWeapons
             therig.velocity = newvelo;
         }
 
-        private IEnumerator returntosenderreal()
+        private IEnumerator returntosender()
         {
-            thecatchsoundandstffff(gravpuntguy.thepickupsfx, transform.position);
+            playcatchsound(gravpuntguy.thepickupsfx, transform.position);
             if (thegun != null)
             {
                 thegun.glowfor(catchholdtim);
@@ -155,16 +155,16 @@ namespace TraversalWeapons
             setvelo(Vector3.zero);
 
             // the projectile now belongs to the catcher's team
-            TeamHolder kkok = GetComponent<TeamHolder>();
+            TeamHolder teamholder = GetComponent<TeamHolder>();
             // Changed before the throw, so the projectile counts as the catcher's, and the
             // same-team check makes later scans skip it.
-            kkok.team = theshootr.Team;
-            kkok.spawner = theshootr.transform.root.gameObject;
+            teamholder.team = theshootr.Team;
+            teamholder.spawner = theshootr.transform.root.gameObject;
 
             // hold it in front of the catcher
             RaycastTrail thetrail = GetComponentInChildren<RaycastTrail>();
-            float howolibgitbeholde = 0f;
-            while (howolibgitbeholde < catchholdtim && !gravpuntguy.guyisgone(theshootr))
+            float howlongheld = 0f;
+            while (howlongheld < catchholdtim && !gravpuntguy.guyisgone(theshootr))
             {
                 if (thetrail != null)
                 {
@@ -177,7 +177,7 @@ namespace TraversalWeapons
                 transform.position = Vector3.Lerp(transform.position,
                     theshootr.data.mainRig.position + theshootr.data.mainRig.transform.forward * 2.5f + Vector3.up * 1.2f,
                     0.3f);
-                howolibgitbeholde += Time.deltaTime;
+                howlongheld += Time.deltaTime;
                 yield return null;
             }
 
@@ -189,31 +189,31 @@ namespace TraversalWeapons
             else
             {
                 // aim back at the original shooter, else reverse the original direction
-                Vector3 thedirectimu = -origvelo.normalized;
+                Vector3 throwdir = -origvelo.normalized;
                 if (origshootrgo != null)
                 {
                     Unit sendr = origshootrgo.GetComponentInChildren<Unit>();
                     if (!gravpuntguy.guyisgone(sendr))
                     {
-                        thedirectimu = (sendr.data.mainRig.position - transform.position).normalized;
+                        throwdir = (sendr.data.mainRig.position - transform.position).normalized;
                     }
                 }
 
                 // let the projectile hit again
-                ProjectileHit bodiesngun = GetComponentInChildren<ProjectileHit>();
-                if (bodiesngun != null)
+                ProjectileHit projhit = GetComponentInChildren<ProjectileHit>();
+                if (projhit != null)
                 {
-                    bodiesngun.Reset();
+                    projhit.Reset();
                 }
                 if (thetrail != null)
                 {
                     thetrail.ignoredFrames = 3;
                 }
 
-                thecatchsoundandstffff(gravpuntguy.thethrowsfx, transform.position);
-                transform.rotation = Quaternion.LookRotation(thedirectimu);
+                playcatchsound(gravpuntguy.thethrowsfx, transform.position);
+                transform.rotation = Quaternion.LookRotation(throwdir);
                 // Thrown back 1.5 times faster: caught at 40 it returns at 60.
-                setvelo(thedirectimu * origvelo.magnitude * 1.5f);
+                setvelo(throwdir * origvelo.magnitude * 1.5f);
             }
 
             // Destroying this component runs OnDisable and then OnDestroy. These re-enable the

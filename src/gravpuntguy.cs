@@ -25,7 +25,7 @@ namespace TraversalWeapons
         const float howlongnoattak = 3f;
 
         private Rigidbody[] allthrigz;
-        private GameObject glowiotandslite;
+        private GameObject glowlight;
         private HashSet<Landfall.TABS.Unit> unitzihit = new HashSet<Landfall.TABS.Unit>();
         private AudioSource theloopsrc;
         private UnitColorHandler colrhandlr;
@@ -86,7 +86,7 @@ namespace TraversalWeapons
 
         public static Landfall.TABS.Unit findnearenemy(Vector3 frompos, Landfall.TABS.Team myteam, Landfall.TABS.Unit skipguy)
         {
-            Landfall.TABS.Unit thekekst = null;
+            Landfall.TABS.Unit nearest = null;
             // Squared distances keep the same ordering without a square root. Returns null when no
             // live enemy remains.
             float howclose = float.MaxValue;
@@ -103,15 +103,15 @@ namespace TraversalWeapons
                 if (dis < howclose)
                 {
                     howclose = dis;
-                    thekekst = aguy;
+                    nearest = aguy;
                 }
             }
-            return thekekst;
+            return nearest;
         }
 
         void Start()
         {
-            StartCoroutine(dagravgunthing());
+            StartCoroutine(grabholdthrow());
         }
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace TraversalWeapons
             }
         }
 
-        IEnumerator dagravgunthing()
+        IEnumerator grabholdthrow()
         {
             RigidbodyHolder righoldr = thevictm.GetComponentInChildren<RigidbodyHolder>();
             if (righoldr == null || righoldr.AllRigs == null)
@@ -152,10 +152,10 @@ namespace TraversalWeapons
             gravhandlr = thevictm.data.healthHandler.GetComponent<GravityHandler>();
             colrhandlr = thevictm.GetComponentInChildren<UnitColorHandler>();
 
-            glowiotandslite = new GameObject("gravgunorangeglow");
+            glowlight = new GameObject("gravgunorangeglow");
             // With worldPositionStays false, the light sits at the rig's origin and follows it.
-            glowiotandslite.transform.SetParent(thevictm.data.mainRig.transform, false);
-            Light theafterglow = glowiotandslite.AddComponent<Light>();
+            glowlight.transform.SetParent(thevictm.data.mainRig.transform, false);
+            Light theafterglow = glowlight.AddComponent<Light>();
             theafterglow.type = LightType.Point;
             theafterglow.color = new Color(1f, 0.5f, 0f);
             theafterglow.range = 8f;
@@ -174,7 +174,7 @@ namespace TraversalWeapons
 
             if (theloopsfx != null)
             {
-                theloopsrc = makeasrc(glowiotandslite, theloopsfx, true);
+                theloopsrc = makeasrc(glowlight, theloopsfx, true);
             }
             playonce(thepickupsfx, thevictm.data.mainRig.position);
 
@@ -199,14 +199,14 @@ namespace TraversalWeapons
             // Restored 0.5 s into the throw and again in finishupnclean.
             setallgravv(false);
 
-            float howolibgitbeholde = 0f;
+            float howlongheld = 0f;
             Vector3 whereucamefrom = thevictm.data.mainRig.transform.forward;
 
             // Runs in fixed steps. At a 0.02 s step, 1.6 s is 80 steps.
-            while (howolibgitbeholde < howlongweholdem && !guyisgone(thevictm))
+            while (howlongheld < howlongweholdem && !guyisgone(thevictm))
             {
                 yield return new WaitForFixedUpdate();
-                howolibgitbeholde += Time.fixedDeltaTime;
+                howlongheld += Time.fixedDeltaTime;
 
                 // The victim can die during the yield.
                 if (guyisgone(thevictm))
@@ -235,18 +235,18 @@ namespace TraversalWeapons
                     // of about 1.26 s.
                     targetPos = theshootr.data.mainRig.position
                             + whereucamefrom * 3f + Vector3.up
-                              * (0.5f + Mathf.Sin(howolibgitbeholde * 5f) * 0.15f);
+                              * (0.5f + Mathf.Sin(howlongheld * 5f) * 0.15f);
                 }
                 // Steers at 6× the offset, capped at 45. For example, 2 units off gives 12 u/s,
                 // and 10 units off gives 60, clamped to 45. The lerp by 0.4 eases toward this
                 // instead of snapping.
-                Vector3 yeetage = Vector3.ClampMagnitude((targetPos - thevictm.data.mainRig.position) * 6f, 45f);
+                Vector3 steervelo = Vector3.ClampMagnitude((targetPos - thevictm.data.mainRig.position) * 6f, 45f);
 
                 foreach (Rigidbody arig in allthrigz)
                 {
                     if (arig != null && !arig.isKinematic)
                     {
-                        arig.velocity = Vector3.Lerp(arig.velocity, yeetage, 0.4f);
+                        arig.velocity = Vector3.Lerp(arig.velocity, steervelo, 0.4f);
                         arig.angularVelocity *= 0.9f;
                     }
                 }
@@ -345,9 +345,9 @@ namespace TraversalWeapons
                 }
                 colrhandlr.UpdateColors();
             }
-            if (glowiotandslite != null)
+            if (glowlight != null)
             {
-                Destroy(glowiotandslite);
+                Destroy(glowlight);
             }
             Destroy(this);
         }

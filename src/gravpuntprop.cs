@@ -33,19 +33,19 @@ namespace TraversalWeapons
                 return null;
             }
 
-            Rigidbody therigbuild = null;
+            Rigidbody nearest = null;
             float howclose = float.MaxValue;
 
             // Searches within toyboxgrabdist units for the nearest non-kinematic rig that is not already held.
             // Several colliders of one prop resolve to the same rig.
             foreach (Collider collidre in Physics.OverlapSphere(wherepos, toyboxgrabdist))
             {
-                Component theguy = collidre.GetComponentInParent(toybuildtyp);
-                if (theguy == null)
+                Component toy = collidre.GetComponentInParent(toybuildtyp);
+                if (toy == null)
                 {
                     continue;
                 }
-                Rigidbody therigfeel = (Rigidbody)toybuildrigfeild.GetValue(theguy);
+                Rigidbody therigfeel = (Rigidbody)toybuildrigfeild.GetValue(toy);
                 if (therigfeel == null || therigfeel.isKinematic || therigfeel.GetComponent<gravpuntprop>() != null)
                 {
                     continue;
@@ -54,10 +54,10 @@ namespace TraversalWeapons
                 if (dis < howclose)
                 {
                     howclose = dis;
-                    therigbuild = therigfeel;
+                    nearest = therigfeel;
                 }
             }
-            return therigbuild;
+            return nearest;
         }
 
         public static void grabdaprop(Landfall.TABS.Unit theshootr, Rigidbody proprig, GravityGun thegun)
@@ -85,10 +85,10 @@ namespace TraversalWeapons
 
         void Start()
         {
-            StartCoroutine(dapropthing());
+            StartCoroutine(grabholdthrow());
         }
 
-        IEnumerator dapropthing()
+        IEnumerator grabholdthrow()
         {
             propcolz = proprig.GetComponentsInChildren<Collider>();
 
@@ -111,15 +111,15 @@ namespace TraversalWeapons
 
             proprig.useGravity = false;
 
-            float howolibgitbeholde = 0f;
+            float howlongheld = 0f;
             Vector3 whereucamefrom = theshootr.data.mainRig.transform.forward;
 
             // If the prop or the shooter is gone, the throw is skipped but cleanup still runs.
-            while (howolibgitbeholde < gravpuntguy.howlongweholdem
+            while (howlongheld < gravpuntguy.howlongweholdem
                 && proprig != null && !gravpuntguy.guyisgone(theshootr))
             {
                 yield return new WaitForFixedUpdate();
-                howolibgitbeholde += Time.fixedDeltaTime;
+                howlongheld += Time.fixedDeltaTime;
 
                 if (proprig == null || gravpuntguy.guyisgone(theshootr))
                 {
@@ -136,7 +136,7 @@ namespace TraversalWeapons
                 // Held 1.2 up, higher than a grabbed unit's 0.5.
                 Vector3 targetpos = theshootr.data.mainRig.position
                     + whereucamefrom * 3f + Vector3.up
-                      * (1.2f + Mathf.Sin(howolibgitbeholde * 5f) * 0.15f);
+                      * (1.2f + Mathf.Sin(howlongheld * 5f) * 0.15f);
 
                 proprig.velocity = Vector3.Lerp(proprig.velocity,
                   Vector3.ClampMagnitude((targetpos - proprig.position) * 6f, 45f), 0.4f);
@@ -183,9 +183,9 @@ namespace TraversalWeapons
                         }
 
                         // World-axis bounds, so the box can be larger than a rotated collider.
-                        foreach (Collider overlppdguy in Physics.OverlapBox(collidr.bounds.center, collidr.bounds.extents))
+                        foreach (Collider overlapped in Physics.OverlapBox(collidr.bounds.center, collidr.bounds.extents))
                         {
-                            Landfall.TABS.Unit hitguy = overlppdguy.transform.root.GetComponent<Landfall.TABS.Unit>();
+                            Landfall.TABS.Unit hitguy = overlapped.transform.root.GetComponent<Landfall.TABS.Unit>();
                             if (hitguy == null || gravpuntguy.guyisgone(hitguy) || hitguy.Team == shootrteam
                             || !unitzihit.Add(hitguy))
                             {
