@@ -108,19 +108,19 @@ namespace TraversalWeapons
             }
 
             // fling every body part along the throw direction
-            RigidbodyHolder bodieshere = deddude.GetComponentInChildren<RigidbodyHolder>();
-            if (bodieshere != null && bodieshere.AllRigs != null)
+            RigidbodyHolder righolder = deddude.GetComponentInChildren<RigidbodyHolder>();
+            if (righolder != null && righolder.AllRigs != null)
             {
-                foreach (Rigidbody shovvvv in bodieshere.AllRigs)
+                foreach (Rigidbody rig in righolder.AllRigs)
                 {
                     // Kinematic rigidbodies are skipped, since setting velocity does not move
                     // them.
-                    if (shovvvv != null && !shovvvv.isKinematic)
+                    if (rig != null && !rig.isKinematic)
                     {
                         // Each part leaves at about 60.5 units per second: 60 along the flat throw
                         // direction plus 8 upward.
-                        shovvvv.velocity = whertothrow * 60f + Vector3.up * 8f;
-                        shovvvv.angularVelocity = UnityEngine.Random.insideUnitSphere * 5f;
+                        rig.velocity = whertothrow * 60f + Vector3.up * 8f;
+                        rig.angularVelocity = UnityEngine.Random.insideUnitSphere * 5f;
                     }
                 }
             }
@@ -157,70 +157,70 @@ namespace TraversalWeapons
             Team newid = oldid == Team.Red ? Team.Blue : Team.Red;
 
             // remember whether the unit counted toward its old team's win condition
-            TeamSystem oldguys = World.Active.GetOrCreateManager<TeamSystem>();
-            List<Unit> winnaz = oldguys.GetWinConditionTeamUnits(oldid);
-            bool countit = winnaz != null && winnaz.Contains(hitguy);
+            TeamSystem teamsystem = World.Active.GetOrCreateManager<TeamSystem>();
+            List<Unit> oldwinners = teamsystem.GetWinConditionTeamUnits(oldid);
+            bool countit = oldwinners != null && oldwinners.Contains(hitguy);
 
             // team membership methods are private, so call them through reflection
-            BindingFlags flahzz = BindingFlags.Instance | BindingFlags.NonPublic;
-            Type oldgesss = typeof(TeamSystem);
+            BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+            Type teamsystype = typeof(TeamSystem);
             // Removal runs before adding, and countit was read before both, so the old team's
             // win-condition membership decides the last argument passed to AddUnitToTeam.
-            oldgesss.GetMethod("RemoveUnitFromTeam", flahzz).Invoke(oldguys, new object[]{ hitguy, oldid });
-            oldgesss.GetMethod("AddUnitToTeam", flahzz).Invoke(oldguys, new object[]{ hitguy, newid, !countit });
+            teamsystype.GetMethod("RemoveUnitFromTeam", flags).Invoke(teamsystem, new object[]{ hitguy, oldid });
+            teamsystype.GetMethod("AddUnitToTeam", flags).Invoke(teamsystem, new object[]{ hitguy, newid, !countit });
 
             // unit and its data carry the team too
             hitguy.Team = newid;
             hitguy.data.team = newid;
 
             // the ecs entity stores the team and current target as well
-            GameObjectEntity gobjheldzz = hitguy.GetComponent<GameObjectEntity>();
-            if (gobjheldzz != null && gobjheldzz.EntityManager != null)
+            GameObjectEntity goentity = hitguy.GetComponent<GameObjectEntity>();
+            if (goentity != null && goentity.EntityManager != null)
             {
-                EntityManager boxthing = gobjheldzz.EntityManager;
-                boxthing.SetSharedComponentData(gobjheldzz.Entity, new Landfall.TABS.AI.Components.Team {Value = (int)newid});
-                if (boxthing.HasComponent<HasTargetTag>(gobjheldzz.Entity))
+                EntityManager entitymanager = goentity.EntityManager;
+                entitymanager.SetSharedComponentData(goentity.Entity, new Landfall.TABS.AI.Components.Team {Value = (int)newid});
+                if (entitymanager.HasComponent<HasTargetTag>(goentity.Entity))
                 {
                     // Clearing the target stops the flipped unit from going on after a unit that
                     // is now on its own side.
-                    boxthing.SetComponentData(gobjheldzz.Entity, new HasTargetTag {Target = Entity.Null});
+                    entitymanager.SetComponentData(goentity.Entity, new HasTargetTag {Target = Entity.Null});
                 }
 
                 // clear other units' targets that point at the flipped unit
-                foreach (Unit guysdude in new List<Unit>(oldguys.GetAllUnits()))
+                foreach (Unit otherguy in new List<Unit>(teamsystem.GetAllUnits()))
                 {
-                    if (guysdude == null || guysdude == hitguy)
+                    if (otherguy == null || otherguy == hitguy)
                     {
                         continue;
                     }
 
-                    GameObjectEntity aoffe = guysdude.GetComponent<GameObjectEntity>();
-                    if (aoffe != null && boxthing.HasComponent<HasTargetTag>(aoffe.Entity) && boxthing.GetComponentData<HasTargetTag>(aoffe.Entity).Target == gobjheldzz.Entity)
+                    GameObjectEntity otherentity = otherguy.GetComponent<GameObjectEntity>();
+                    if (otherentity != null && entitymanager.HasComponent<HasTargetTag>(otherentity.Entity) && entitymanager.GetComponentData<HasTargetTag>(otherentity.Entity).Target == goentity.Entity)
                     {
-                        boxthing.SetComponentData(aoffe.Entity, new HasTargetTag {Target = Entity.Null});
+                        entitymanager.SetComponentData(otherentity.Entity, new HasTargetTag {Target = Entity.Null});
                     }
                 }
             }
 
             // repaint team holders and colors across the whole unit
-            Transform packgone = hitguy.transform.root;
-            foreach (TeamHolder teamslts in packgone.GetComponentsInChildren<TeamHolder>(true))
+            Transform unitroot = hitguy.transform.root;
+            foreach (TeamHolder teamholder in unitroot.GetComponentsInChildren<TeamHolder>(true))
             {
-                teamslts.team = newid;
+                teamholder.team = newid;
             }
-            foreach (TeamColor coloro in packgone.GetComponentsInChildren<TeamColor>())
+            foreach (TeamColor coloro in unitroot.GetComponentsInChildren<TeamColor>())
             {
                 coloro.SetTeamColor(newid);
             }
-            // winnaz was fetched before the removal and is read again here. Only a unit that
+            // oldwinners was fetched before the removal and is read again here. Only a unit that
             // counted toward the old team's win condition can reach the game mode check.
-            if (countit && winnaz.Count == 0)
+            if (countit && oldwinners.Count == 0)
             {
                 // old team has no units left, let the game mode check for a win
-                BaseGameMode arenaneee = ServiceLocator.GetService<GameModeService>().CurrentGameMode;
-                if (arenaneee != null && arenaneee.WinConditionPropagator != null)
+                BaseGameMode gamemode = ServiceLocator.GetService<GameModeService>().CurrentGameMode;
+                if (gamemode != null && gamemode.WinConditionPropagator != null)
                 {
-                    arenaneee.WinConditionPropagator.OnUnitDied(hitguy);
+                    gamemode.WinConditionPropagator.OnUnitDied(hitguy);
                 }
             }
 
@@ -239,14 +239,14 @@ namespace TraversalWeapons
             }
 
             // shooter comes from the projectile's spawner
-            TeamHolder myswife = GetComponentInParent<TeamHolder>();
+            TeamHolder projteam = GetComponentInParent<TeamHolder>();
             // This effect sits on the projectile, so its TeamHolder spawner is the shooter.
             // Without one there is nobody to swap with.
-            if (myswife == null || myswife.spawner == null)
+            if (projteam == null || projteam.spawner == null)
             {
                 return false;
             }
-            Unit meguy = myswife.spawner.transform.root.GetComponentInChildren<Unit>();
+            Unit meguy = projteam.spawner.transform.root.GetComponentInChildren<Unit>();
             Unit uguy = hit.transform.root.GetComponentInChildren<Unit>();
             // A self-hit, or a dead unit on either side, ends the effect with no movement.
             if (meguy == null || uguy == null || meguy == uguy || meguy.data == null || uguy.data == null || meguy.data.Dead || uguy.data.Dead || meguy.data.mainRig == null || uguy.data.mainRig == null)
